@@ -9,9 +9,9 @@ namespace CheckLib
 
         private static string GetAppDataPath()
         {
-            string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // Ends with a separator so the file name can be appended directly.
-            return localAppData + Path.DirectorySeparatorChar + "Solneno" + Path.DirectorySeparatorChar;
+            return appData + Path.DirectorySeparatorChar + "Solneno" + Path.DirectorySeparatorChar;
         }
 
         public static bool GetBlockStatus()
@@ -33,10 +33,8 @@ namespace CheckLib
                 // stays empty.
                 File.CreateText(fileName).Close();
 
-                FileAttributes fileAttributes = File.GetAttributes(fileName);
-
                 // OR keeps the attributes the file already has and adds Hidden.
-                File.SetAttributes(fileName, fileAttributes | FileAttributes.Hidden);
+                File.SetAttributes(fileName, File.GetAttributes(fileName) | FileAttributes.Hidden);
             }
         }
 
