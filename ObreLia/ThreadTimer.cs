@@ -179,8 +179,8 @@ public class ThreadTimer : IDisposable
 
     private void TimerMethod()
     {
-        DateTime now = DateTime.Now;
-        TimeSpan timeSpan;
+        DateTime intervalStart = DateTime.Now;
+        TimeSpan elapsed;
         bool wasStopped = false;
         IAsyncResult asyncResult = null;
         // Polls roughly every millisecond until disposal. Interval precision is therefore bounded
@@ -201,12 +201,12 @@ public class ThreadTimer : IDisposable
             if (wasStopped)
             {
                 wasStopped = false;
-                now = DateTime.Now;
+                intervalStart = DateTime.Now;
                 continue;
             }
             try
             {
-                timeSpan = DateTime.Now - now;
+                elapsed = DateTime.Now - intervalStart;
             }
             catch
             {
@@ -214,7 +214,7 @@ public class ThreadTimer : IDisposable
             }
             // Interval is measured from the end of the previous callback, not its start. With 100
             // ms and a 30 ms callback, ticks begin about 130 ms apart.
-            if (timeSpan.TotalMilliseconds < (double)interval)
+            if (elapsed.TotalMilliseconds < (double)interval)
             {
                 continue;
             }
@@ -257,7 +257,7 @@ public class ThreadTimer : IDisposable
                 {
                 }
             }
-            now = DateTime.Now;
+            intervalStart = DateTime.Now;
         }
         asyncResult = null;
     }
