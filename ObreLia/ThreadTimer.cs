@@ -214,7 +214,7 @@ public class ThreadTimer : IDisposable
             }
             // Interval is measured from the end of the previous callback, not its start. With 100
             // ms and a 30 ms callback, ticks begin about 130 ms apart.
-            if (elapsed.TotalMilliseconds < (double)interval)
+            if (elapsed.TotalMilliseconds < interval)
             {
                 continue;
             }
